@@ -1,0 +1,218 @@
+/*
+ * Windows Forms screen implementing IReceiverScreenView: port choice, start/stop, gain and AGC
+ * controls, two signal charts with their data choices, the eye diagram, the constellation, the
+ * pressure and temperature trends, the summary grid and two status boxes. Control events only raise
+ * the view's events; the update methods may be called from any thread and wrap their changes in
+ * InvokeIfRequired.
+ */
+using System;
+using System.Drawing;
+using System.IO.Ports;
+using System.Windows.Forms;
+using System.Windows.Forms.DataVisualization.Charting;
+using Utilities;
+
+namespace LanraRex
+{
+    public class ReceiverScreen : Form, IReceiverScreenView
+    {
+        private ComboBox portComboBox = new ComboBox { Location = new Point(10, 10), Width = 120 };
+        private Button startButton = new Button { Location = new Point(140, 9), Text = "Start / Stop", Width = 90 };
+        private Button increaseGainButton = new Button { Location = new Point(240, 9), Text = "Gain Up", Width = 70 };
+        private Button decreaseGainButton = new Button { Location = new Point(315, 9), Text = "Gain Down", Width = 75 };
+        private CheckBox agcCheckBox = new CheckBox { Location = new Point(400, 10), Text = "AGC", Width = 60 };
+        private CheckBox shortInputCheckBox = new CheckBox { Location = new Point(465, 10), Text = "Short Input", Width = 100 };
+        private Label pressureLabel = new Label { Location = new Point(580, 14), Width = 160, Text = "Pressure: -" };
+        private Label temperatureLabel = new Label { Location = new Point(745, 14), Width = 160, Text = "Temperature: -" };
+        private ComboBox chart1ComboBox = new ComboBox { Location = new Point(10, 40), Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
+        private ComboBox chart2ComboBox = new ComboBox { Location = new Point(420, 40), Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
+        private Chart signalChart1 = NewChart(10, 65, 400, 200, SeriesChartType.Line);
+        private Chart signalChart2 = NewChart(420, 65, 400, 200, SeriesChartType.Line);
+        private Chart eyeDiagramChart = NewChart(10, 270, 400, 200, SeriesChartType.Line);
+        private Chart constellationChart = NewChart(420, 270, 200, 200, SeriesChartType.Point);
+        private Chart pressureTemperatureChart = NewChart(630, 270, 300, 200, SeriesChartType.Line);
+        private DataGridView dataGridView = new DataGridView { Location = new Point(830, 40), Size = new Size(250, 225), ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false };
+        private TextBox statusTextBox = new TextBox { Location = new Point(10, 480), Size = new Size(530, 150), Multiline = true, ScrollBars = ScrollBars.Vertical };
+        private TextBox statusTextBox2 = new TextBox { Location = new Point(550, 480), Size = new Size(530, 150), Multiline = true, ScrollBars = ScrollBars.Vertical };
+
+        public event EventHandler<FormClosingEventArgs> FormClosingEvent;
+        public event EventHandler StartButtonPressed;
+        public event EventHandler SignalChart1_DataSelected;
+        public event EventHandler SignalChart2_DataSelected;
+        public event EventHandler IncreaseGain_ButtonEvent;
+        public event EventHandler DecreaseGain_ButtonEvent;
+        public event EventHandler AGC_CheckMarkStateChangeEvent;
+        public event EventHandler ShortInputCheckMarkChangedEvent;
+
+        public ReceiverScreen()
+        {
+            Text = "Receiver";
+            ClientSize = new Size(1090, 640);
+            Controls.AddRange(new Control[] { portComboBox, startButton, increaseGainButton, decreaseGainButton, agcCheckBox, shortInputCheckBox,
+                pressureLabel, temperatureLabel, chart1ComboBox, chart2ComboBox, signalChart1, signalChart2, eyeDiagramChart,
+                constellationChart, pressureTemperatureChart, dataGridView, statusTextBox, statusTextBox2 });
+            dataGridView.Columns.Add("description", "Parameter");
+            dataGridView.Columns.Add("value", "Value");
+            pressureTemperatureChart.Series[0].Name = "Pressure [bar]";
+            pressureTemperatureChart.Series.Add(new Series("Temperature [C]") { ChartType = SeriesChartType.Line, YAxisType = AxisType.Secondary });
+            pressureTemperatureChart.Legends.Add(new Legend());
+
+            portComboBox.DropDown += (s, e) =>
+            {
+                portComboBox.Items.Clear();
+                portComboBox.Items.AddRange(SerialPort.GetPortNames());
+            };
+            startButton.Click += (s, e) => StartButtonPressed.Raise(this, e);
+            increaseGainButton.Click += (s, e) => IncreaseGain_ButtonEvent.Raise(this, e);
+            decreaseGainButton.Click += (s, e) => DecreaseGain_ButtonEvent.Raise(this, e);
+            // Click fires only for the user's own change, not when incoming data sets the box.
+            agcCheckBox.Click += (s, e) => AGC_CheckMarkStateChangeEvent.Raise(this, e);
+            shortInputCheckBox.Click += (s, e) => ShortInputCheckMarkChangedEvent.Raise(this, e);
+            chart1ComboBox.SelectionChangeCommitted += (s, e) => SignalChart1_DataSelected.Raise(this, e);
+            chart2ComboBox.SelectionChangeCommitted += (s, e) => SignalChart2_DataSelected.Raise(this, e);
+            FormClosing += (s, e) => FormClosingEvent.Raise(this, e);
+        }
+
+        private static Chart NewChart(int x, int y, int width, int height, SeriesChartType type)
+        {
+            Chart chart = new Chart { Location = new Point(x, y), Size = new Size(width, height) };
+            chart.ChartAreas.Add(new ChartArea());
+            chart.Series.Add(new Series { ChartType = type });
+            return chart;
+        }
+
+        private void SetPoints(Chart chart, double[] xValues, double[] yValues)
+        {
+            chart.InvokeIfRequired(() =>
+            {
+                chart.Series[0].XValueType = ChartValueType.Auto;
+                chart.Series[0].Points.Clear();
+                for (int i = 0; i < yValues.Length; i++)
+                {
+                    // A NaN marks a break in the line, as in the eye diagram, and becomes a gap.
+                    int index = chart.Series[0].Points.AddXY(xValues == null ? i : xValues[i], double.IsNaN(yValues[i]) ? 0 : yValues[i]);
+                    chart.Series[0].Points[index].IsEmpty = double.IsNaN(yValues[i]);
+                }
+            });
+        }
+
+        private void AppendText(TextBox textBox, string text)
+        {
+            textBox.InvokeIfRequired(() => textBox.AppendText(text));
+        }
+
+        public void UpdateStatusUpdateTextBox2(string textBox)
+        {
+            AppendText(statusTextBox2, textBox);
+        }
+
+        public void UpdateStatusUpdateTextBox(string textBox)
+        {
+            AppendText(statusTextBox, textBox);
+        }
+
+        public void UpdateSignalChart1(double[] yValues)
+        {
+            SetPoints(signalChart1, null, yValues);
+        }
+
+        public void UpdateSignalChart2(double[] yvalues)
+        {
+            SetPoints(signalChart2, null, yvalues);
+        }
+
+        public void UpdateSignalChart1(Tuple<DateTime, double>[] data)
+        {
+            signalChart1.InvokeIfRequired(() =>
+            {
+                signalChart1.Series[0].Points.Clear();
+                signalChart1.Series[0].XValueType = ChartValueType.DateTime;
+                foreach (var point in data)
+                {
+                    signalChart1.Series[0].Points.AddXY(point.Item1, point.Item2);
+                }
+            });
+        }
+
+        public void UpdateSignalChartComboBoxSelections(string[] values)
+        {
+            chart1ComboBox.Items.AddRange(values);
+            chart2ComboBox.Items.AddRange(values);
+        }
+
+        public void ClearSignalCharts()
+        {
+            signalChart1.InvokeIfRequired(() => signalChart1.Series[0].Points.Clear());
+            signalChart2.InvokeIfRequired(() => signalChart2.Series[0].Points.Clear());
+        }
+
+        /// <summary>
+        /// Null when no port was picked, which the presenter ignores.
+        /// </summary>
+        public string getChosen_COM_Port()
+        {
+            return portComboBox.SelectedItem == null ? null : portComboBox.SelectedItem.ToString();
+        }
+
+        public void UpdateDataGridView(RecieverDataGridValue[] values, string framestate)
+        {
+            dataGridView.InvokeIfRequired(() =>
+            {
+                dataGridView.Rows.Clear();
+                foreach (RecieverDataGridValue value in values)
+                {
+                    dataGridView.Rows.Add(value.description, value.value.ToString("0.####"));
+                }
+                dataGridView.Rows.Add("Frame State", framestate);
+            });
+        }
+
+        public void SetAGCCheckMark(bool isChecked)
+        {
+            agcCheckBox.InvokeIfRequired(() => agcCheckBox.Checked = isChecked);
+        }
+
+        public string[] GetSelectedGraph()
+        {
+            return new string[] { chart1ComboBox.Text, chart2ComboBox.Text };
+        }
+
+        public void UpdateEyeDiagramChart(double[] xvalues, double[] yvalues)
+        {
+            SetPoints(eyeDiagramChart, xvalues, yvalues);
+        }
+
+        public void UpdateConstellationChart(double[] xvalues, double[] yValues)
+        {
+            SetPoints(constellationChart, xvalues, yValues);
+        }
+
+        public void UpdatePressureTempeartureCharts(double pressure, double temperature)
+        {
+            pressureTemperatureChart.InvokeIfRequired(() =>
+            {
+                pressureTemperatureChart.Series[0].Points.AddY(pressure);
+                pressureTemperatureChart.Series[1].Points.AddY(temperature);
+            });
+        }
+
+        public void UpdatePressureTemperatureLabels(double pressure, double temperature)
+        {
+            pressureLabel.InvokeIfRequired(() =>
+            {
+                pressureLabel.Text = "Pressure: " + pressure.ToString("0.###") + " bar";
+                temperatureLabel.Text = "Temperature: " + temperature.ToString("0.##") + " C";
+            });
+        }
+
+        public bool GetShortInputCheckMarkState()
+        {
+            return shortInputCheckBox.Checked;
+        }
+
+        public bool GetAGCEnabledCHeckMarkState()
+        {
+            return agcCheckBox.Checked;
+        }
+    }
+}
