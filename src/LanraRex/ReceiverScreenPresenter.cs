@@ -492,8 +492,9 @@ namespace LanraRex
                     }
             }
 
-            // The eye diagram is redrawn for every message, whatever the two chart choices are.
+            // The eye diagram and the constellation are redrawn for every message, whatever the two chart choices are.
             iView.UpdateEyeDiagramChart(rxdata.EyeDiagram_xPoints,rxdata.EyeDiagram_yPoints); 
+            iView.UpdateConstellationChart(rxdata.xConstellationPoints, rxdata.yConstellationPoints);
 
         }
 

@@ -112,8 +112,8 @@ namespace LanraRex.BootLoader
             timer.Start();
 
 
-            // The loop stops at Length-1 because the pair path reads memory[index + 1].
-            for (int index = 0; index < memory.Length-1; index++)
+            // The pair path treats a missing next entry as not adjacent, so the last entry is written too.
+            for (int index = 0; index < memory.Length; index++)
             {
                 // A block is used only when the address is at or above minimumStartAddress and
                 // each of the next 64 entries is within 2 address units of the one after it.
@@ -154,9 +154,10 @@ namespace LanraRex.BootLoader
                     // Two words are always sent. If the next entry is more than 2 address units
                     // away it is not adjacent, so the second word is replaced by 0xFFFFFFFF and
                     // only this entry counts as written.
-                    uint[] insructos = new uint[2] { memory[index].data, memory[index + 1].data };
+                    bool isSingleInstruction = index + 1 >= memory.Length || (memory[index + 1].address - memory[index].address) > 2;
+                    uint[] insructos = new uint[2] { memory[index].data, isSingleInstruction ? 0xFFFFFFFF : memory[index + 1].data };
 
-                    if ((memory[index + 1].address - memory[index].address) > 2)
+                    if (isSingleInstruction)
                     {
                         insructos[1] = (0xFFFFFFFF);
                     }
@@ -167,7 +168,7 @@ namespace LanraRex.BootLoader
                     {
                         // After an acknowledged write, an adjacent pair moves 2 entries forward
                         // (counting the loop increment) and a lone entry moves 1.
-                        if ((memory[index + 1].address - memory[index].address) > 2)
+                        if (isSingleInstruction)
                         {
                             index += 0;//If single instruction move on only by 1
                         }

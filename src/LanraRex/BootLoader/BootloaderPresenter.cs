@@ -167,7 +167,7 @@ namespace LanraRex.BootLoader
             // and returns false.
             string portName = bootloaderView.getChosen_COM_Port();
             bool _isBootloaderOperationReady_ = true;
-            if (portName == null)
+            if (string.IsNullOrEmpty(portName))
             {
                 bootloaderView.ShowMessageBox("Please Select Comport");
                 return false;

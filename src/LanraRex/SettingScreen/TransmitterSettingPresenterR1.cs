@@ -63,6 +63,7 @@ namespace LanraRex.SettingScreen
             iview.UploadConfigurationEvent += Iview_UploadConfigurationEvent;
             iview.StartPressureTemperatureConversion += Iview_StartPressureTemperatureConversion;
             iview.BatteryLifeEstimationUpdate += Iview_BatteryLifeEstimationUpdate;
+            iview.isDeltaPressureModeEnabled += Iview_isDeltaPressureModeEnabled;
             //disable control on populate
             iview.SetUploadConfigurationButtonEnabled(false);        //disable upload configuration
             iview.SetTransmissionScheduleRates(rateValues);          //populate combo box
@@ -293,6 +294,11 @@ namespace LanraRex.SettingScreen
             }
         }
 
+        private void Iview_isDeltaPressureModeEnabled(object sender, EventArgs e)
+        {
+            iview.isDeltaPressureControlsEnabeld(iview.GetisDeltaPressureModeEnabled());
+        }
+
         
         #endregion
         #region Data Reformatting   
@@ -382,7 +388,7 @@ namespace LanraRex.SettingScreen
                 guiData.rate2DurationHours = (schdule[1].duration_seconds / 3600.0).ToString();
                 if (schdule[1].duration_seconds / 3600 > 0xffff)
                 {
-                    guiData.rate1DurationHours = "65535";
+                    guiData.rate2DurationHours = "65535";
                 }
                 guiData.rate3 = "every " + FormatTransmissionRateDisplayString(schdule[2].rate_seconds);
                 guiData.rate3Enabled = true;
@@ -392,7 +398,7 @@ namespace LanraRex.SettingScreen
                 guiData.rate3DurationHours = (schdule[2].duration_seconds / 3600.0).ToString();
                 if (schdule[2].duration_seconds / 3600 > 0xffff)
                 {
-                    guiData.rate1DurationHours = "65535";
+                    guiData.rate3DurationHours = "65535";
                 }
                 guiData.rate4 = "every " + FormatTransmissionRateDisplayString(schdule[3].rate_seconds);
                 guiData.rate4Enabled = true;
@@ -481,6 +487,7 @@ namespace LanraRex.SettingScreen
                     multiplyer = 3600;
                 }
                 retVal = rate_value * multiplyer;
+                sch.rate_seconds = retVal;
 
                 if (duration != "")
                 {
@@ -489,7 +496,6 @@ namespace LanraRex.SettingScreen
                     int duration_hours = (int)double.Parse(duration);
                     int duration_seconds = duration_hours * 3600;
                     sch.duration_seconds = duration_seconds;
-                    sch.rate_seconds = retVal;
                 }
                 else
                 {
