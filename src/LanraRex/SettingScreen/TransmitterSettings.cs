@@ -517,6 +517,7 @@ namespace LanraRex.SettingScreen
             // 100 bar becomes 32768 and 0 bar becomes 16384. Values outside the sensor span are
             // not clamped, so they give counts outside 16384 to 49152.
             int val = ScalePressureToInt(MinimumTurnOnPressure);
+            minPressureThreshold_LSB = val;
 
             command = command + " " + val.ToString();
 
