@@ -59,6 +59,11 @@ def frame(payload):
     return bytes(out + [EOF_])
 
 
+def ack(byte):
+    """ACK (6) and NAK (21) go out as a bare byte between the markers, with no checksum."""
+    return bytes([SOF, byte, EOF_])
+
+
 def u32(v):
     return int(v) & 0xFFFFFFFF
 
@@ -231,7 +236,6 @@ class Device:
             s["deltamode"] = int(rest[0])
         elif name == "startpressure":
             self.measure()
-            self.acq_count += 1
             self.log(4, (self.pressure << 16) | self.temperature)
         elif name == "getpressure":
             return "Pressure[lsb]: %d\r\nTemperature[lsb]: %d" % (self.pressure, self.temperature)
@@ -304,7 +308,7 @@ class Device:
     def boot_frame(self, data):
         """Handles one un-escaped request [0, 0, cmd, payload..., checksum lo, hi]."""
         if len(data) < 5 or fletcher16(data[:-2]) != data[-2] | (data[-1] << 8):
-            return frame([21])
+            return ack(21)
         cmd, body = data[2], data[3:-2]
         if cmd == 3:
             return frame([0, 0, cmd, FLASH_PAGE_WORDS & 0xFF, FLASH_PAGE_WORDS >> 8])
@@ -321,11 +325,11 @@ class Device:
                 if word != 0xFFFFFFFF:
                     self.flash[address + i // 2] = word
         else:
-            return frame([21])
+            return ack(21)
         if self.args.flash:
             with open(self.args.flash, "w") as f:
                 json.dump({"%06X" % a: "%08X" % w for a, w in sorted(self.flash.items())}, f, indent=0)
-        return frame([6])
+        return ack(6)
 
     # ---- port loop ----
     def write(self, fd, data, wait=1.0):

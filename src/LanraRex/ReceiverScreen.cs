@@ -3,13 +3,15 @@
  * controls, two signal charts with their data choices, the eye diagram, the constellation, the
  * pressure and temperature trends, the summary grid and two status boxes. Control events only raise
  * the view's events; the update methods may be called from any thread and wrap their changes in
- * InvokeIfRequired.
+ * InvokeIfRequired. The charts are drawn by the small Plot control below, because Mono's
+ * DataVisualization chart cannot hold a series.
  */
 using System;
 using System.Drawing;
 using System.IO.Ports;
 using System.Windows.Forms;
-using System.Windows.Forms.DataVisualization.Charting;
+using System.Collections.Generic;
+using System.Linq;
 using Utilities;
 
 namespace LanraRex
@@ -26,11 +28,11 @@ namespace LanraRex
         private Label temperatureLabel = new Label { Location = new Point(745, 14), Width = 160, Text = "Temperature: -" };
         private ComboBox chart1ComboBox = new ComboBox { Location = new Point(10, 40), Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
         private ComboBox chart2ComboBox = new ComboBox { Location = new Point(420, 40), Width = 150, DropDownStyle = ComboBoxStyle.DropDownList };
-        private Chart signalChart1 = NewChart(10, 65, 400, 200, SeriesChartType.Line);
-        private Chart signalChart2 = NewChart(420, 65, 400, 200, SeriesChartType.Line);
-        private Chart eyeDiagramChart = NewChart(10, 270, 400, 200, SeriesChartType.Line);
-        private Chart constellationChart = NewChart(420, 270, 200, 200, SeriesChartType.Point);
-        private Chart pressureTemperatureChart = NewChart(630, 270, 300, 200, SeriesChartType.Line);
+        private Plot signalChart1 = new Plot(10, 65, 400, 200, false, "");
+        private Plot signalChart2 = new Plot(420, 65, 400, 200, false, "");
+        private Plot eyeDiagramChart = new Plot(10, 270, 400, 200, false, "Eye Diagram");
+        private Plot constellationChart = new Plot(420, 270, 200, 200, true, "Constellation");
+        private Plot pressureTemperatureChart = new Plot(630, 270, 300, 200, false, "Pressure [bar]", "Temperature [C]");
         private DataGridView dataGridView = new DataGridView { Location = new Point(830, 40), Size = new Size(250, 225), ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false };
         private TextBox statusTextBox = new TextBox { Location = new Point(10, 480), Size = new Size(530, 150), Multiline = true, ScrollBars = ScrollBars.Vertical };
         private TextBox statusTextBox2 = new TextBox { Location = new Point(550, 480), Size = new Size(530, 150), Multiline = true, ScrollBars = ScrollBars.Vertical };
@@ -53,9 +55,6 @@ namespace LanraRex
                 constellationChart, pressureTemperatureChart, dataGridView, statusTextBox, statusTextBox2 });
             dataGridView.Columns.Add("description", "Parameter");
             dataGridView.Columns.Add("value", "Value");
-            pressureTemperatureChart.Series[0].Name = "Pressure [bar]";
-            pressureTemperatureChart.Series.Add(new Series("Temperature [C]") { ChartType = SeriesChartType.Line, YAxisType = AxisType.Secondary });
-            pressureTemperatureChart.Legends.Add(new Legend());
 
             portComboBox.DropDown += (s, e) =>
             {
@@ -73,27 +72,9 @@ namespace LanraRex
             FormClosing += (s, e) => FormClosingEvent.Raise(this, e);
         }
 
-        private static Chart NewChart(int x, int y, int width, int height, SeriesChartType type)
+        private void SetPoints(Plot chart, double[] xValues, double[] yValues)
         {
-            Chart chart = new Chart { Location = new Point(x, y), Size = new Size(width, height) };
-            chart.ChartAreas.Add(new ChartArea());
-            chart.Series.Add(new Series { ChartType = type });
-            return chart;
-        }
-
-        private void SetPoints(Chart chart, double[] xValues, double[] yValues)
-        {
-            chart.InvokeIfRequired(() =>
-            {
-                chart.Series[0].XValueType = ChartValueType.Auto;
-                chart.Series[0].Points.Clear();
-                for (int i = 0; i < yValues.Length; i++)
-                {
-                    // A NaN marks a break in the line, as in the eye diagram, and becomes a gap.
-                    int index = chart.Series[0].Points.AddXY(xValues == null ? i : xValues[i], double.IsNaN(yValues[i]) ? 0 : yValues[i]);
-                    chart.Series[0].Points[index].IsEmpty = double.IsNaN(yValues[i]);
-                }
-            });
+            chart.InvokeIfRequired(() => chart.SetPoints(0, Enumerable.Range(0, yValues.Length).Select(i => new PointF(xValues == null ? i : (float)xValues[i], (float)yValues[i]))));
         }
 
         private void AppendText(TextBox textBox, string text)
@@ -123,15 +104,7 @@ namespace LanraRex
 
         public void UpdateSignalChart1(Tuple<DateTime, double>[] data)
         {
-            signalChart1.InvokeIfRequired(() =>
-            {
-                signalChart1.Series[0].Points.Clear();
-                signalChart1.Series[0].XValueType = ChartValueType.DateTime;
-                foreach (var point in data)
-                {
-                    signalChart1.Series[0].Points.AddXY(point.Item1, point.Item2);
-                }
-            });
+            signalChart1.InvokeIfRequired(() => signalChart1.SetPoints(0, data.Select(p => new PointF((float)p.Item1.ToOADate(), (float)p.Item2))));
         }
 
         public void UpdateSignalChartComboBoxSelections(string[] values)
@@ -142,8 +115,8 @@ namespace LanraRex
 
         public void ClearSignalCharts()
         {
-            signalChart1.InvokeIfRequired(() => signalChart1.Series[0].Points.Clear());
-            signalChart2.InvokeIfRequired(() => signalChart2.Series[0].Points.Clear());
+            signalChart1.InvokeIfRequired(() => signalChart1.SetPoints(0, new PointF[0]));
+            signalChart2.InvokeIfRequired(() => signalChart2.SetPoints(0, new PointF[0]));
         }
 
         /// <summary>
@@ -191,8 +164,8 @@ namespace LanraRex
         {
             pressureTemperatureChart.InvokeIfRequired(() =>
             {
-                pressureTemperatureChart.Series[0].Points.AddY(pressure);
-                pressureTemperatureChart.Series[1].Points.AddY(temperature);
+                pressureTemperatureChart.AddY(0, pressure);
+                pressureTemperatureChart.AddY(1, temperature);
             });
         }
 
@@ -213,6 +186,80 @@ namespace LanraRex
         public bool GetAGCEnabledCHeckMarkState()
         {
             return agcCheckBox.Checked;
+        }
+    }
+
+    /// <summary>
+    /// A plain chart drawn with GDI+: each named series is scaled to its own range and drawn as a
+    /// line, broken at NaN values, or as dots.
+    /// </summary>
+    public class Plot : Panel
+    {
+        private readonly bool dots;
+        private readonly string[] names;
+        private readonly List<PointF>[] series;
+        private static readonly Color[] colors = { Color.Blue, Color.Red };
+
+        public Plot(int x, int y, int width, int height, bool dots, params string[] names)
+        {
+            Location = new Point(x, y);
+            Size = new Size(width, height);
+            BackColor = Color.White;
+            BorderStyle = BorderStyle.FixedSingle;
+            DoubleBuffered = true;
+            this.dots = dots;
+            this.names = names;
+            series = names.Select(n => new List<PointF>()).ToArray();
+        }
+
+        public void SetPoints(int index, IEnumerable<PointF> points)
+        {
+            series[index] = points.ToList();
+            Invalidate();
+        }
+
+        public void AddY(int index, double y)
+        {
+            series[index].Add(new PointF(series[index].Count, (float)y));
+            Invalidate();
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            for (int s = 0; s < series.Length; s++)
+            {
+                PointF[] finite = series[s].Where(p => !float.IsNaN(p.Y) && !float.IsInfinity(p.Y)).ToArray();
+                e.Graphics.DrawString(names[s], Font, new SolidBrush(colors[s]), 4, 4 + 14 * s);
+                if (finite.Length == 0)
+                {
+                    continue;
+                }
+                float minX = finite.Min(p => p.X), maxX = finite.Max(p => p.X), minY = finite.Min(p => p.Y), maxY = finite.Max(p => p.Y);
+                Func<PointF, PointF> scale = p => new PointF(5 + (p.X - minX) / Math.Max(maxX - minX, 1e-9f) * (Width - 12),
+                    Height - 7 - (p.Y - minY) / Math.Max(maxY - minY, 1e-9f) * (Height - 40));
+                using (Pen pen = new Pen(colors[s]))
+                {
+                    for (int i = 0; i < series[s].Count; i++)
+                    {
+                        PointF p = series[s][i];
+                        if (float.IsNaN(p.Y) || float.IsInfinity(p.Y))
+                        {
+                            continue;
+                        }
+                        PointF point = scale(p);
+                        if (dots)
+                        {
+                            e.Graphics.FillEllipse(pen.Brush, point.X - 2, point.Y - 2, 4, 4);
+                        }
+                        else if (i > 0 && !float.IsNaN(series[s][i - 1].Y) && !float.IsInfinity(series[s][i - 1].Y))
+                        {
+                            e.Graphics.DrawLine(pen, scale(series[s][i - 1]), point);
+                        }
+                    }
+                }
+                e.Graphics.DrawString(minY.ToString("0.###") + " .. " + maxY.ToString("0.###"), Font, new SolidBrush(colors[s]), Width / 2, 4 + 14 * s);
+            }
         }
     }
 }
