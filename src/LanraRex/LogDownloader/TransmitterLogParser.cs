@@ -169,6 +169,8 @@ namespace LanraRex.LogDownloader
             LogValue resetBitLogValue = new LogValue();
             resetBitLogValue.valueName = "resetbits";
             ushort resetBitValue = (ushort)(rawLogEntry.logEntryPayload >> 16);
+            resetBitLogValue.value = resetBitValue;
+            resetBitLogValue.scaledValue = resetBitValue;
 
             LogValue vBatIdlelogValue = new LogValue();
             vBatIdlelogValue.valueName = "vBatIdle";
