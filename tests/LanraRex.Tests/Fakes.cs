@@ -74,7 +74,7 @@ namespace LanraRex.Tests
         { Record("meta:" + serialNumber + "," + version + "," + programmedBy); }
         public void SetLogParams(string logEntryCount, string logSpaceRemaining) { }
         public void SetTransmissionParameters(string txID, bool minimumEnabled, string minimumPressure, string maxCurrent, string maxPower)
-        { Record("transmission:" + txID + "," + minimumEnabled + "," + minimumPressure); }
+        { Record("transmission:" + txID + "," + minimumEnabled + "," + minimumPressure + "," + maxCurrent + "," + maxPower); }
         public string GetSerialNumber() { return SerialNumber; }
         public string GetProgrammedBy() { return ProgrammedBy; }
         public string GetTransmitterID() { return TxID; }

@@ -69,7 +69,7 @@ namespace LanraRex.Tests
                 new TransmitterSettingPresenter(view);
                 view.Connect();
                 Assert.That(view.Calls, Does.Contain("meta:TX2001,1.4.2,factory"));
-                Assert.That(view.Calls, Does.Contain("transmission:5,True,100"));
+                Assert.That(view.Calls, Does.Contain("transmission:5,True,100,07.966,166"));
                 Assert.That(view.Calls, Does.Contain("schedule:every 10 Minutes,24,every 1 Hours"));
                 Assert.That(view.DeltaRate, Is.EqualTo("every 5 Minutes"));
 

@@ -131,6 +131,8 @@ namespace LanraRex.SettingScreen
             TransmitterID = int.Parse(GetTransmitterID());
             isTxTestmodeEnabled = GetisTxTestmode();
             isMinimumPressureTurnOnModeEnabled = GetisMinimumPressureTurnOnEnabled();
+            MaxCurrent = GetMaxCurrent();
+            MaxPower = GetMaxPower();
             MinimumTurnOnPressure = GetMinimumTurnOnPressure_bar();
 
             // The list is cleared and refilled rather than replaced, so any other reference to the
