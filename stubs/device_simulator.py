@@ -123,11 +123,9 @@ class Device:
         name, rest = words[0].lower(), words[1:]
         arg = " ".join(rest)
         s = self.state
-        meta = {"serialnumber": "serialnumber", "programmedby": "programmedby",
-                "programdate": "programdate", "manufacturedate": "manufacturedate"}
-        if name in meta:
+        if name in ("serialnumber", "programmedby", "programdate", "manufacturedate"):
             if rest:
-                s[meta[name]] = arg
+                s[name] = arg
             return ""
         if name == "settime":
             t = datetime.datetime.strptime(rest[0], "%Y-%m-%dT%H:%M:%S")
@@ -169,16 +167,19 @@ class Device:
             return self.receiver_command(name, rest)
         return self.transmitter_command(name, rest)
 
+    def setting(self, labels, name, rest):
+        """A command with an argument sets the value; without one it reports it under its label."""
+        key, label = labels[name]
+        if rest:
+            self.state[key] = int(float(rest[0]))
+            return ""
+        return "%s: %d" % (label, self.state[key])
+
     def receiver_command(self, name, rest):
-        s = self.state
         values = {"enabletxiddescriminator": ("discriminator", "TxIDDescriminator"),
                   "modbusaddress": ("modbusaddress", "ModbusAddress"), "settxid": ("txid", "TxID")}
         if name in values:
-            key, label = values[name]
-            if rest:
-                s[key] = int(rest[0])
-                return ""
-            return "%s: %d" % (label, s[key])
+            return self.setting(values, name, rest)
         if name == "printrxopparams":
             self.streaming = rest[:1] == ["1"]
         elif name == "adcgain":
@@ -201,11 +202,7 @@ class Device:
                   "minturnonpressure": ("minturnonpressure", "MinTurnOnPressure"),
                   "maxcurrent": ("maxcurrent", "Max Current[lsb]"), "power": ("power", "Max Power[lsb]")}
         if name in values:
-            key, label = values[name]
-            if rest:
-                s[key] = int(float(rest[0]))
-                return ""
-            return "%s: %d" % (label, s[key])
+            return self.setting(values, name, rest)
         if name == "txtestmode":
             if rest:
                 s["testmode"] = int(rest[0])
@@ -265,9 +262,10 @@ class Device:
         counts = [max(-2 ** 31, min(2 ** 31 - 1, v * gain * 2 ** 32 / 5)) for v in wave]
         bits = [1 if (i // 10) % 2 else -1 for i in range(60)]
         lock = 0.9 if amplitude > 0.005 else 0.1
+        power = min(1.0, amplitude * 40) * 65536
         block("Input Signal", counts)
         block("LockSignal", [lock * 65536] * 60)
-        block("PowerSignal", [min(1.0, amplitude * 40) * 65536] * 60)
+        block("PowerSignal", [power] * 60)
         block("pllError", [random.gauss(0, 200) for _ in range(60)])
         block("pllAdjustment", [random.gauss(0, 50) for _ in range(60)])
         block("QarmFilterOutput", [random.gauss(0, 0.02) * 32768 for _ in range(60)])
@@ -287,7 +285,7 @@ class Device:
         block("yConstellationPoints", [random.gauss(0, 2000)])
         signal_error = 1500 if lock > 0.5 else 20000
         block("EVM", [signal_error])
-        block("SignalRMS", [sum(c * c for c in counts[:60]) / 1e12])
+        block("SignalRMS", [sum(c * c for c in counts) / 1e12])
         lines += ["FrameDetectionState", "FRAME_LOCKED" if lock > 0.5 else "SEARCHING"]
         self.frame_no += 1
         if self.frame_no % 4 == 0:
@@ -298,7 +296,7 @@ class Device:
             lines += ["New Packet", "Transmitter ID", str(self.state["txid"]),
                       "Pressure", str(self.pressure), "Temperature", str(temp8), "CRC", str(crc),
                       "Packet Lock Signal", str(int(lock * 65536)),
-                      "Packet Signal Power", str(int(min(1.0, amplitude * 40) * 65536)),
+                      "Packet Signal Power", str(int(power)),
                       "CalcCRC", str(crc ^ (0x5A5A if crc_error else 0)), "CRC Error", str(crc_error),
                       "Signal Error", str(signal_error)]
             self.log(4, (self.pressure << 16) | (temp8 << 8) | ((self.state["txid"] & 0x7F) << 1) | crc_error)

@@ -229,37 +229,47 @@ namespace LanraRex
             base.OnPaint(e);
             for (int s = 0; s < series.Length; s++)
             {
-                PointF[] finite = series[s].Where(p => !float.IsNaN(p.Y) && !float.IsInfinity(p.Y)).ToArray();
-                e.Graphics.DrawString(names[s], Font, new SolidBrush(colors[s]), 4, 4 + 14 * s);
-                if (finite.Length == 0)
-                {
-                    continue;
-                }
-                float minX = finite.Min(p => p.X), maxX = finite.Max(p => p.X), minY = finite.Min(p => p.Y), maxY = finite.Max(p => p.Y);
-                Func<PointF, PointF> scale = p => new PointF(5 + (p.X - minX) / Math.Max(maxX - minX, 1e-9f) * (Width - 12),
-                    Height - 7 - (p.Y - minY) / Math.Max(maxY - minY, 1e-9f) * (Height - 40));
                 using (Pen pen = new Pen(colors[s]))
+                using (Brush brush = new SolidBrush(colors[s]))
                 {
-                    for (int i = 0; i < series[s].Count; i++)
+                    e.Graphics.DrawString(names[s], Font, brush, 4, 4 + 14 * s);
+                    PointF[] finite = series[s].Where(IsDrawn).ToArray();
+                    if (finite.Length == 0)
                     {
-                        PointF p = series[s][i];
-                        if (float.IsNaN(p.Y) || float.IsInfinity(p.Y))
+                        continue;
+                    }
+                    float minX = finite.Min(p => p.X), maxX = finite.Max(p => p.X), minY = finite.Min(p => p.Y), maxY = finite.Max(p => p.Y);
+                    PointF? previous = null;
+                    foreach (PointF p in series[s])
+                    {
+                        if (!IsDrawn(p))
                         {
+                            previous = null;
                             continue;
                         }
-                        PointF point = scale(p);
+                        PointF point = new PointF(5 + (p.X - minX) / Math.Max(maxX - minX, 1e-9f) * (Width - 12),
+                            Height - 7 - (p.Y - minY) / Math.Max(maxY - minY, 1e-9f) * (Height - 40));
                         if (dots)
                         {
-                            e.Graphics.FillEllipse(pen.Brush, point.X - 2, point.Y - 2, 4, 4);
+                            e.Graphics.FillEllipse(brush, point.X - 2, point.Y - 2, 4, 4);
                         }
-                        else if (i > 0 && !float.IsNaN(series[s][i - 1].Y) && !float.IsInfinity(series[s][i - 1].Y))
+                        else if (previous.HasValue)
                         {
-                            e.Graphics.DrawLine(pen, scale(series[s][i - 1]), point);
+                            e.Graphics.DrawLine(pen, previous.Value, point);
                         }
+                        previous = point;
                     }
+                    e.Graphics.DrawString(minY.ToString("0.###") + " .. " + maxY.ToString("0.###"), Font, brush, Width / 2, 4 + 14 * s);
                 }
-                e.Graphics.DrawString(minY.ToString("0.###") + " .. " + maxY.ToString("0.###"), Font, new SolidBrush(colors[s]), Width / 2, 4 + 14 * s);
             }
+        }
+
+        /// <summary>
+        /// NaN and infinite values are not drawn and break the line.
+        /// </summary>
+        private static bool IsDrawn(PointF p)
+        {
+            return !float.IsNaN(p.Y) && !float.IsInfinity(p.Y);
         }
     }
 }

@@ -26,13 +26,19 @@ namespace LanraRex.Tests
         /// <summary>Waits up to the timeout for a recorded call that starts with the text.</summary>
         public bool WaitFor(string start, int seconds = 20)
         {
+            return WaitUntil(() => Calls.Any(c => c.StartsWith(start)), seconds);
+        }
+
+        /// <summary>Polls the condition until it holds or the timeout passes.</summary>
+        public static bool WaitUntil(Func<bool> condition, int seconds)
+        {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < end)
             {
-                if (Calls.Any(c => c.StartsWith(start))) return true;
+                if (condition()) return true;
                 Thread.Sleep(50);
             }
-            return false;
+            return condition();
         }
     }
 

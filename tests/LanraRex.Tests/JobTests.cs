@@ -138,7 +138,7 @@ namespace LanraRex.Tests
                     Assert.That(double.Parse(pressure.Substring(9).Split(',')[0]), Is.InRange(40, 60));
 
                     view.IncreaseGain();
-                    Assert.That(WaitUntil(() => view.Grid.Any(v => v.description == " Gain" && v.value == 8)));
+                    Assert.That(RecordingView.WaitUntil(() => view.Grid.Any(v => v.description == " Gain" && v.value == 8), 10));
                     view.ToggleShortInput();
                     Assert.That(view.WaitFor("grid:SEARCHING"));
                     Assert.That(view.Calls, Has.Some.Match("^frame:.* SEARCHING$"));
@@ -176,12 +176,6 @@ namespace LanraRex.Tests
                 }
                 Assert.That(Regex.Matches(flash, ":").Count, Is.EqualTo(97));
             }
-        }
-
-        static bool WaitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
-            return condition();
         }
     }
 
