@@ -1,9 +1,10 @@
 /*
  * Sends text commands to the tool's command-line interpreter and reads its replies. Every command
- * ends in a carriage return. The port is opened here when a caller hands it over closed, and it is
- * left open for the next command. TransmitCLICommand only writes and gives the interpreter a short
- * moment; _TransmitCLICommand also waits for the tool to finish and drops what it answered, so a
- * following GetData reads only its own reply.
+ * ends in a carriage return. A port is left as it was handed over: one handed over closed is opened
+ * for the command and its reply and closed again, so its owner can change its name between
+ * commands; one handed over open stays open. TransmitCLICommand only writes and gives the
+ * interpreter a short moment; _TransmitCLICommand also waits for the tool to finish and drops what
+ * it answered, so a following GetData reads only its own reply.
  */
 using System;
 using System.IO.Ports;
@@ -25,14 +26,12 @@ namespace LanraRex.Utilities
 
         public static void TransmitCLICommand(string command, SerialPort port)
         {
-            Write(command, port);
-            Thread.Sleep(50);
+            Exchange(command, port, 0);
         }
 
         public static void _TransmitCLICommand(string command, SerialPort port)
         {
-            Write(command, port);
-            ReadReply(port, replyQuietTime_ms);
+            Exchange(command, port, replyQuietTime_ms);
         }
 
         /// <summary>
@@ -41,19 +40,39 @@ namespace LanraRex.Utilities
         /// </summary>
         public static string GetData(string command, SerialPort port)
         {
-            Write(command, port);
-            return ReadReply(port, replyTimeout_ms);
+            return Exchange(command, port, replyTimeout_ms);
         }
 
-        static void Write(string command, SerialPort port)
+        /// <summary>
+        /// Writes the command, then reads the reply, or with no reply timeout only waits a short
+        /// moment and returns an empty string.
+        /// </summary>
+        static string Exchange(string command, SerialPort port, int firstByteTimeout_ms)
         {
-            if (!port.IsOpen)
+            bool openedHere = !port.IsOpen;
+            if (openedHere)
             {
                 port.Open();
             }
-            // Stale text from an earlier command or a running stream would be read as the reply.
-            port.DiscardInBuffer();
-            port.Write(command + "\r");
+            try
+            {
+                // Stale text from an earlier command or a running stream would be read as the reply.
+                port.DiscardInBuffer();
+                port.Write(command + "\r");
+                if (firstByteTimeout_ms == 0)
+                {
+                    Thread.Sleep(50);
+                    return "";
+                }
+                return ReadReply(port, firstByteTimeout_ms);
+            }
+            finally
+            {
+                if (openedHere)
+                {
+                    port.Close();
+                }
+            }
         }
 
         static string ReadReply(SerialPort port, int firstByteTimeout_ms)

@@ -122,7 +122,7 @@ namespace LanraRex.Tests
         public void DisplayToolInformation(string toolName, string serialNumber, string version, string port) { Record("tool:" + toolName + "," + serialNumber + "," + version); }
         public void DisplayLogParameters(string count, string remaining) { Record("logs:" + count + "," + remaining); }
         public void PopulateDataGridView(string[] rows) { }
-        public void isConnectButtonEnabled(bool isEnabled) { }
+        public void isConnectButtonEnabled(bool isEnabled) { Record("connect:" + isEnabled); }
         public void isDownloadButtonEnabled(bool isEnabled) { Record("download:" + isEnabled); }
         public void UpdateProgressBar(double progress) { }
         public void Status_Textbox_Append(string status) { Record("status:" + status); }

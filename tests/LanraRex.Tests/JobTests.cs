@@ -57,6 +57,10 @@ namespace LanraRex.Tests
                 Assert.That(view.Calls.Last(), Is.EqualTo("message:Upload Complete!"));
                 StringAssert.Contains("\"modbusaddress\": 7,", sim.State);
                 StringAssert.Contains("\"serialnumber\": \"RX 2002\"", sim.State);
+
+                view.Connect();
+                Assert.That(view.Calls.Last(c => c.StartsWith("meta:")), Is.EqualTo("meta:RX2002,2026-01-15,1.4.2,bench"));
+                Assert.That(view.Calls.Last(c => c.StartsWith("modbus:")), Is.EqualTo("modbus:7,12,False"));
             }
         }
 
@@ -116,7 +120,11 @@ namespace LanraRex.Tests
                 string folder = view.Calls.Last(c => c.StartsWith("folder:")).Substring(7);
                 string csv = new DirectoryInfo(folder).GetFiles("EMGTx SN_TX2001*.csv").OrderBy(f => f.LastWriteTime).Last().FullName;
                 StringAssert.Contains("SerialNumber: TX2001", File.ReadAllText(csv));
+                Assert.That(view.WaitFor("connect:True", 30));
                 Assert.That(sim.State, Does.Not.Contain("2026-12-01"));
+
+                view.Connect();
+                Assert.That(RecordingView.WaitUntil(() => view.Calls.Count(c => c.StartsWith("tool:")) == 2, 20), string.Join("\n", view.Calls));
             }
         }
 
