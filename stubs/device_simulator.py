@@ -318,6 +318,8 @@ class Device:
                 self.flash.pop(a, None)
         elif cmd in (48, 49):
             words = body[4:]
+            if address + len(words) // 2 > FLASH_PROGRAM_LENGTH:  # past the program space: refused
+                return ack(21)
             for i in range(0, len(words) - 3, 4):
                 word = int.from_bytes(bytes(words[i:i + 4]), "little")
                 if word != 0xFFFFFFFF:

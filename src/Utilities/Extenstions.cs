@@ -11,7 +11,7 @@ namespace Utilities
         public static bool IsBitSet<T>(this T t, int pos) where T : struct, IConvertible
         {
             var value = t.ToInt64(System.Globalization.CultureInfo.CurrentCulture);
-            return (value & (1 << pos)) != 0;
+            return (value & (1L << pos)) != 0;
         }
     }
 }

@@ -113,6 +113,12 @@ namespace Utilities
         {
             try
             {
+                // Opens the port here if SetComport has not, so a missing or busy port throws to
+                // the caller rather than on the reader thread.
+                if (!serialPort.IsOpen)
+                {
+                    serialPort.Open();
+                }
                 // Clears any earlier stop request and builds a new Thread, because a finished
                 // Thread object cannot be started again.
                 isStopThreadRequest = false;
@@ -124,7 +130,7 @@ namespace Utilities
             }
             catch 
             {
-                throw new Exception();
+                throw;
             }
         }
 
@@ -132,9 +138,11 @@ namespace Utilities
         {
             try
             {
-                // Only requests the stop; the reader exits, and closes the port, on its next read
-                // or timeout.
+                // Requests the stop and waits until the reader has seen it, on its next read or
+                // timeout, and closed the port, so a following start cannot run beside it. Join
+                // throws, into the empty catch, if the reader was never started.
                 isStopThreadRequest = true;
+                serialPortThread.Join();
             }
             catch 
             {
@@ -230,8 +238,8 @@ namespace Utilities
 
 
 
-            // Opens the port here if SetComport has not, so reading can start with the settings
-            // chosen in the constructor.
+            // StartSerialPort opened the port before starting this thread; this opens it again
+            // only if it has been closed since.
             if (!serialPort.IsOpen)
             {
                 serialPort.Open();
@@ -247,9 +255,11 @@ namespace Utilities
                     try
                     {
                         d = (byte)serialPort.ReadByte();
-                    }catch 
+                    }catch (Exception readError)
                     {
-                        if (isStopThreadRequest) // stop thread request from closing the window
+                        // A read that fails for any reason but a timeout (the port was closed or
+                        // the device is gone) ends the reader as a stop request does.
+                        if (isStopThreadRequest || !(readError is TimeoutException)) // stop thread request from closing the window
                         {
                             serialPort.Close();
                             return;
@@ -275,9 +285,9 @@ namespace Utilities
                     d = (byte)serialPort.ReadByte();
 
                 }
-                catch 
+                catch (Exception readError)
                 {
-                    if (isStopThreadRequest) // stop thread request from closing the window
+                    if (isStopThreadRequest || !(readError is TimeoutException)) // stop thread request from closing the window
                     {
                         serialPort.Close();
                         return;
@@ -299,9 +309,9 @@ namespace Utilities
                             d = (byte)serialPort.ReadByte();
 
                         }
-                        catch 
+                        catch (Exception readError)
                         {
-                            if (isStopThreadRequest) // stop thread request from closing the window
+                            if (isStopThreadRequest || !(readError is TimeoutException)) // stop thread request from closing the window
                             {
                                 serialPort.Close();
                                 return;
@@ -325,6 +335,9 @@ namespace Utilities
                     // after the event has been queued.
                     packetString = Encoding.UTF8.GetString(databytes.ToArray(), 0, databytes.Count);
 
+                    // Each frame gets its own args object, because handlers run on other tasks and
+                    // may read it after the next frame has arrived.
+                    serialPortDataArgs = new SerialDataReceivedEventArgs();
                     serialPortDataArgs.serialPortData = packetString;
                     OnSerialDataRecieved(serialPortDataArgs);
 

@@ -1,7 +1,7 @@
 /*
  * Awaiting the struct returned by either helper moves the rest of an async method onto a
- * thread-pool thread. Because IsCompleted is always false, await always hands its continuation to
- * OnCompleted, which queues it to the pool or runs it at once when already on a pool thread.
+ * thread-pool thread. On a pool thread IsCompleted is true, so await goes straight on without a
+ * new frame; elsewhere it hands its continuation to OnCompleted, which queues it to the pool.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -37,7 +37,7 @@ namespace Utilities
     {
         public SwitchContextToThreadPoolAwaiter GetAwaiter() { return this; }
 
-        public bool IsCompleted { get { return false; } }
+        public bool IsCompleted { get { return Thread.CurrentThread.IsThreadPoolThread; } }
 
         public void OnCompleted(Action continuation)
         {

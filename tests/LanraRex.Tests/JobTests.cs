@@ -61,6 +61,11 @@ namespace LanraRex.Tests
                 view.Connect();
                 Assert.That(view.Calls.Last(c => c.StartsWith("meta:")), Is.EqualTo("meta:RX2002,2026-01-15,1.4.2,bench"));
                 Assert.That(view.Calls.Last(c => c.StartsWith("modbus:")), Is.EqualTo("modbus:7,12,False"));
+
+                // A port with no device behind it: the connect fails and nothing may be uploaded there.
+                view.Port = sim.Port + "9";
+                view.Connect();
+                Assert.That(view.Calls.Last(c => c.StartsWith("upload:")), Is.EqualTo("upload:False"));
             }
         }
 
@@ -82,9 +87,13 @@ namespace LanraRex.Tests
                 view.TxID = "9";
                 view.MinimumPressureEnabled = true;
                 view.MinimumPressure = 50;
-                view.Schedule = new TransmissionScheduleGUIData { rate1 = "every 5 Minutes", rate1DurationHours = "12", rate2 = "every 4 Hours", rate2Enabled = true };
+                // A duration that is no number fails the upload, which may then be tried again.
+                view.Schedule = new TransmissionScheduleGUIData { rate1 = "every 5 Minutes", rate1DurationHours = "x", rate2 = "every 4 Hours", rate2Enabled = true };
                 view.Upload();
-                Assert.That(view.WaitFor("message:", 60));
+                Assert.That(view.Calls.Last(), Is.EqualTo("upload:True"));
+                view.Schedule.rate1DurationHours = "12";
+                view.Upload();
+                Assert.That(view.WaitFor("message:Configuration", 60));
                 Assert.That(view.Calls, Does.Contain("message:Configuration Write Sucessful"));
                 StringAssert.Contains("\"txid\": 9,", sim.State);
                 StringAssert.Contains("\"minturnonpressure\": 24576,", sim.State);
@@ -120,6 +129,7 @@ namespace LanraRex.Tests
                 string folder = view.Calls.Last(c => c.StartsWith("folder:")).Substring(7);
                 string csv = new DirectoryInfo(folder).GetFiles("EMGTx SN_TX2001*.csv").OrderBy(f => f.LastWriteTime).Last().FullName;
                 StringAssert.Contains("SerialNumber: TX2001", File.ReadAllText(csv));
+                Assert.That(File.ReadAllLines(csv).Count(l => l.Contains(",Sleep Command Event,")), Is.EqualTo(2));
                 Assert.That(view.WaitFor("connect:True", 30));
                 Assert.That(sim.State, Does.Not.Contain("2026-12-01"));
 
@@ -150,6 +160,13 @@ namespace LanraRex.Tests
                     view.ToggleShortInput();
                     Assert.That(view.WaitFor("grid:SEARCHING"));
                     Assert.That(view.Calls, Has.Some.Match("^frame:.* SEARCHING$"));
+
+                    // Stop and start again at once: packets must keep coming through one reader.
+                    view.Start();
+                    view.Start();
+                    view.ToggleShortInput();
+                    int packetCount = view.Calls.Count(c => c.StartsWith("pressure:"));
+                    Assert.That(RecordingView.WaitUntil(() => view.Calls.Count(c => c.StartsWith("pressure:")) >= packetCount + 3, 20));
                 }
                 finally
                 {
@@ -183,6 +200,13 @@ namespace LanraRex.Tests
                     StringAssert.Contains("\"" + word.address.ToString("X6") + "\": \"" + word.data.ToString("X8") + "\"", flash);
                 }
                 Assert.That(Regex.Matches(flash, ":").Count, Is.EqualTo(97));
+
+                // One word past the device's program space, which the device refuses to write.
+                File.WriteAllText(view.HexFile, HexFile.Record(0, 0x9000, 1) + ":00000001FF\n");
+                view.SelectHexFile();
+                view.Start();
+                Assert.That(view.WaitFor("status:Bootloader error. Please retry.Write Program Failed", 90), string.Join("\n", view.Calls));
+                Assert.That(view.Calls.Count(c => c.StartsWith("status:Firmware bootloading complete")), Is.EqualTo(1));
             }
         }
     }

@@ -137,14 +137,14 @@ namespace LanraRex.BootLoader
                     {
                         // This cancels the loop increment, so the same index is tried again. Both
                         // paths share one retry counter, and any acknowledged write resets it. On
-                        // this path the 258th failure in a row ends the loop; on the pair path it
-                        // is the 22nd.
+                        // this path the 258th failure in a row throws; on the pair path it is the
+                        // 22nd. The caller closes the port and reports the error.
                         index -= 1; // Retry
                         statusUpdate.Report("Retransmit Instructions at Address: " + address.ToString("X6"));
                         if (instructionTransmitAttempts++ > 256)
                         {
                             statusUpdate.Report("Retransmit Attempts threshold exceeded. Stopping Bootloader Operations");
-                            break;
+                            throw new Exception("Write Program Failed: Too Many Attempts at Address " + address.ToString("X6") + "\r\n");
                         }
                     }
                 }
@@ -184,7 +184,7 @@ namespace LanraRex.BootLoader
                         if (instructionTransmitAttempts++ > 20)
                         {
                             statusUpdate.Report("Retransmit Attempts threshold exceeded. Stopping Bootloader Operations");
-                            break;
+                            throw new Exception("Write Program Failed: Too Many Attempts at Address " + address.ToString("X6") + "\r\n");
                         }
                     }
 

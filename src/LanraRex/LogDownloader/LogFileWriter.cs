@@ -37,7 +37,7 @@ namespace LanraRex.LogDownloader
             filename = filename.Replace(":", "_");
             filename = filename.Replace("/", "-");
 
-            string columnHeaders = "Event Index,DateTime,EventName,ValueName1,Value1,ValueName2,Value3,ValueName3,Value3,ValueName4,Value\r\n";
+            string columnHeaders = "Event Index,DateTime,EventName,ValueName1,Value1,ValueName2,Value2,ValueName3,Value3,ValueName4,Value4\r\n";
             int entryCount = 0;
 
             string fileDescription = "Log Dump: " + DateTime.Now.ToString() + "\r\n" + fileHeader + "\r\n" + columnHeaders;
@@ -75,8 +75,8 @@ namespace LanraRex.LogDownloader
                 // FileMode.Create replaces a file of the same name.
                 dallavioLogDirectory  = dallavioLogDirectory + filename;
 
-                BinaryWriter eventWriter;
-                eventWriter  = new BinaryWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
+                StreamWriter eventWriter;
+                eventWriter  = new StreamWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
   
                 eventWriter.Write(eventLogFileToWrite);
                 eventWriter.Close();
@@ -147,10 +147,8 @@ namespace LanraRex.LogDownloader
 
         /// <summary>
         /// Builds one row per entry, sized to the header so that every row has the same number of
-        /// columns. For each value, every header column whose name contains the value's name gets
-        /// the formatted value, so a value name found inside another column name fills both
-        /// columns. Columns 0 and 1 are then set to the entry time and name, which overwrites
-        /// anything a match put there.
+        /// columns. Each value goes into the header column of the same name. Columns 0 and 1 are
+        /// then set to the entry time and name, also for an entry with no values.
         /// </summary>
         private CSVRow[] GenerateCSVRows(CSVRow header, LogEntry[] entries)
         {
@@ -170,17 +168,17 @@ namespace LanraRex.LogDownloader
                     {
                         for (int i = 0; i < header.rowName.Length; i++)
                         {
-                            if (header.rowName[i].Contains(logValue.valueName))
+                            if (header.rowName[i] == logValue.valueName)
                             {
                                 values[i] = logValue.scaledValue.ToString("00.###"); // For all values apart from Date Time and Event Name
 
                             }
                         }
                     }
-
-                    values[0] = entry.eventDateTime.ToString();
-                    values[1] = entry.EventName;
                 }
+
+                values[0] = entry.eventDateTime.ToString();
+                values[1] = entry.EventName;
 
                 rowItem.rawValue = values;
                 rows.Add(rowItem);
@@ -192,8 +190,8 @@ namespace LanraRex.LogDownloader
 
         /// <summary>
         /// Starts with DateTime and EventName, then appends each value name the first time it is
-        /// seen, in entry order. The duplicate check searches the whole header text for the name as
-        /// a substring. Example: entries carrying Pressure and Temperature, then vBatTx and
+        /// seen, in entry order. The duplicate check compares the name with each column name.
+        /// Example: entries carrying Pressure and Temperature, then vBatTx and
         /// vBatIdle, give "DateTime,EventName,Pressure,Temperature,vBatTx,vBatIdle,". Because of
         /// the trailing comma, Split returns seven names and the last one is empty.
         /// </summary>
@@ -207,7 +205,7 @@ namespace LanraRex.LogDownloader
                 {
                     foreach (LogValue logValue in entry.logValues)
                     {
-                        if ( headers.Contains(logValue.valueName) == false)
+                        if ( headers.Split(',').Contains(logValue.valueName) == false)
                         {
                             headers = headers + logValue.valueName + ",";
                         }

@@ -205,8 +205,13 @@ namespace LanraRex.LogDownloader
 
             var vrmsSignal = new LogValue();
             vrmsSignal.valueName = "Vrms Signal ";
-            // The whole payload is the reading; no bits are masked off.
+            // The whole payload is the reading; no bits are masked off. A zero reading is raised
+            // to 1, as in PayloadStats3, because Math.Log10(0) would give negative infinity.
             vrmsSignal.value = rawLogEntry.logEntryPayload;
+            if(vrmsSignal.value == 0)
+            {
+                vrmsSignal.value = 1;
+            }
 
             vrms = vrmsSignal.value;
             vrms = vrms / 60;

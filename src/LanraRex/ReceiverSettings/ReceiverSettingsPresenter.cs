@@ -38,10 +38,10 @@ namespace LanraRex.ReceiverSettings
         {
             string comPort = iview.GetCOMPort();
             // Without "COM" in the selection, a message is shown, PortName is left unchanged, and
-            // the download below still runs.
+            // nothing is downloaded.
             if (comPort.Contains("COM"))
                 rxSettings.serial.PortName = comPort;
-            else iview.ShowMessage("Select COMPORT");
+            else { iview.ShowMessage("Select COMPORT"); return; }
             try
             {
                 rxparams = rxSettings.DownloadConfiguration();
@@ -52,6 +52,8 @@ namespace LanraRex.ReceiverSettings
             }
             catch(Exception ex)
             {
+                // A failed download leaves nothing to upload to this port until a connect succeeds.
+                iview.EnableUploadConfigButton(false);
                 iview.ShowMessage(ex.Message);
             }
         }

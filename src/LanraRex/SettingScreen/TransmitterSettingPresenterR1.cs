@@ -161,7 +161,7 @@ namespace LanraRex.SettingScreen
 
         /// <summary>
         /// Both buttons are disabled so no upload can use the serial port during a conversion.
-        /// Because the catch is empty, they are re-enabled even when a read fails.
+        /// A failed read shows its message, and the buttons are re-enabled either way.
         /// </summary>
         private  async void Iview_StartPressureTemperatureConversion(object sender, EventArgs e)//#3
         {
@@ -189,9 +189,9 @@ namespace LanraRex.SettingScreen
                 iview.UpdateProgressBar(1.0);
                 iview.SetPressureTemperatureReadings(pressure, temperature);
             }
-            catch
+            catch (Exception ex)
             {
-
+                iview.ShowMessageBox(ex.Message);
             }
             iview.Set_PressureConversionEnabled(true);
             iview.SetUploadConfigurationButtonEnabled(true);
@@ -210,14 +210,14 @@ namespace LanraRex.SettingScreen
                 txSettings.SerialNumber = iview.GetSerialNumber();
                 txSettings.ProgrammedBy = iview.GetProgrammedBy();
                 // If the ID text is not an integer, int.Parse throws here, before the button is
-                // disabled, so the catch shows the message and the button stays enabled.
+                // disabled, so the catch shows the message and leaves the button enabled.
                 txSettings.TransmitterID = int.Parse(iview.GetTransmitterID());
                 txSettings.isMinimumPressureTurnOnModeEnabled = (bool)iview.GetisMinimumPressureThresholdEnabled();
                 txSettings.MinimumTurnOnPressure = (double)iview.GetMinimumPressureTurnOnThreshold();
                 iview.SetUploadConfigurationButtonEnabled(false);
                 // The list is emptied and then refilled with the 16 entries built from the screen.
-                // If the conversion throws in between, the list stays empty and the button stays
-                // disabled.
+                // If the conversion throws in between, the list stays empty until the next upload,
+                // and the catch enables the button again so the user can correct and retry.
                 txSettings.AcquisitionSchedule.Clear();
 
                 TransmissionScheduleGUIData guiData = new TransmissionScheduleGUIData();
@@ -258,6 +258,7 @@ namespace LanraRex.SettingScreen
             catch (Exception ex)
             {
                 iview.ShowMessageBox(ex.Message);
+                iview.SetUploadConfigurationButtonEnabled(true);
             }
         }
 
@@ -283,7 +284,7 @@ namespace LanraRex.SettingScreen
         }
 
         /// <summary>
-        /// Only enables the text box; unchecking the option leaves the text box as it is.
+        /// Enables the text box when the option is checked and disables it when it is unchecked.
         /// </summary>
         private void Iview_isMinimumPressureThresholdEnabledEvent(object sender, EventArgs e)
         {
@@ -291,6 +292,10 @@ namespace LanraRex.SettingScreen
             if (isMinimumPressureThresholdEnabled)
             {
                 iview.SetMinimumPressureThresholdTextBoxEnabled(true);
+            }
+            else
+            {
+                iview.SetMinimumPressureThresholdTextBoxEnabled(false);
             }
         }
 

@@ -538,9 +538,8 @@ namespace LanraRex.SettingScreen
         public void SetPower()
         {
             string command = "power";
-            // MaxPower is truncated toward zero and sent without scaling, so 150.7 goes out as
-            // "power 150"; GetMaxPower instead scales the reply by 332/32768.
-            int val = (int)MaxPower;
+            // Scaled the same way GetMaxPower reads it back: 166 goes out as "power 16384".
+            int val = ScalePowerToInt(MaxPower);
             command = command + " " + val.ToString();
             SerialCommandLineInterface.TransmitCLICommand(command, serial);
 
