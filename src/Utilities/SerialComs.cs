@@ -254,11 +254,13 @@ namespace Utilities
                 {
                     try
                     {
-                        d = (byte)serialPort.ReadByte();
+                        d = checked((byte)serialPort.ReadByte());
                     }catch (Exception readError)
                     {
                         // A read that fails for any reason but a timeout (the port was closed or
-                        // the device is gone) ends the reader as a stop request does.
+                        // the device is gone) ends the reader as a stop request does. The casts
+                        // are checked because ReadByte gives -1 once the port has hung up, and
+                        // that overflow is such a failure.
                         if (isStopThreadRequest || !(readError is TimeoutException)) // stop thread request from closing the window
                         {
                             serialPort.Close();
@@ -282,7 +284,7 @@ namespace Utilities
                 {
                     // The byte after a header must be a second header; otherwise the loop goes
                     // back to hunting, and a timeout here retries this same read.
-                    d = (byte)serialPort.ReadByte();
+                    d = checked((byte)serialPort.ReadByte());
 
                 }
                 catch (Exception readError)
@@ -306,7 +308,7 @@ namespace Utilities
 
                         try
                         {
-                            d = (byte)serialPort.ReadByte();
+                            d = checked((byte)serialPort.ReadByte());
 
                         }
                         catch (Exception readError)

@@ -167,6 +167,13 @@ namespace LanraRex.Tests
                     view.ToggleShortInput();
                     int packetCount = view.Calls.Count(c => c.StartsWith("pressure:"));
                     Assert.That(RecordingView.WaitUntil(() => view.Calls.Count(c => c.StartsWith("pressure:")) >= packetCount + 3, 20));
+
+                    // Unplugged: the reader must end rather than spin on reads that fail at once.
+                    sim.Unplug();
+                    Thread.Sleep(1000);
+                    TimeSpan cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+                    Thread.Sleep(2000);
+                    Assert.That(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu, Is.LessThan(TimeSpan.FromSeconds(1)));
                 }
                 finally
                 {

@@ -32,10 +32,16 @@ namespace LanraRex.Tests
 
         public string State { get { return File.ReadAllText(StateFile); } }
 
+        /// <summary>Ends the simulator as if the device were unplugged; its files stay.</summary>
+        public void Unplug()
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
+        }
+
         public void Dispose()
         {
-            process.Kill();
-            process.WaitForExit();
+            Unplug();
             Directory.Delete(Folder, true);
         }
     }
