@@ -48,7 +48,7 @@ namespace LanraRex.SettingScreen
         /// Upload and conversion stay disabled here; only a successful connect enables them, so
         /// neither can run before a configuration has been downloaded.
         /// </summary>
-        public TransmitterSettingPresenter(ITransmitterSettingsScreen _iview)//#1
+        public TransmitterSettingPresenter(ITransmitterSettingsScreen _iview)
         {
             this.iview = _iview;
             serial.StopBits = StopBits.Two;
@@ -78,7 +78,7 @@ namespace LanraRex.SettingScreen
         /// download after the prompt. Any failure during the download shows the exception's stack
         /// trace.
         /// </summary>
-        private void Iview_ConnectButtonEvent(object sender, EventArgs e)//#2
+        private void Iview_ConnectButtonEvent(object sender, EventArgs e)
         {
          
             string comPort= "";
@@ -163,7 +163,7 @@ namespace LanraRex.SettingScreen
         /// Both buttons are disabled so no upload can use the serial port during a conversion.
         /// A failed read shows its message, and the buttons are re-enabled either way.
         /// </summary>
-        private  async void Iview_StartPressureTemperatureConversion(object sender, EventArgs e)//#3
+        private  async void Iview_StartPressureTemperatureConversion(object sender, EventArgs e)
         {
             iview.Set_PressureConversionEnabled(false);
             iview.SetUploadConfigurationButtonEnabled(false);
@@ -203,7 +203,7 @@ namespace LanraRex.SettingScreen
         /// <summary>
         /// The screen is copied into txSettings field by field and then written in one step.
         /// </summary>
-        private async void Iview_UploadConfigurationEvent(object sender, EventArgs e)//#7
+        private async void Iview_UploadConfigurationEvent(object sender, EventArgs e)
         {
             try
             {
@@ -314,7 +314,7 @@ namespace LanraRex.SettingScreen
         /// 2 "every 1 Hours" enabled gives entry 0 period 300, counts 144, and entry 1 period 1800,
         /// counts 0xffff.
         /// </summary>
-        PressureSchedule[] ConvertGUIFormatTransmissionScheduleToPressureSchedule(TransmissionScheduleGUIData guiData)//#6
+        PressureSchedule[] ConvertGUIFormatTransmissionScheduleToPressureSchedule(TransmissionScheduleGUIData guiData)
         {
             List<PressureSchedule> schedArray = new List<PressureSchedule>();   //empty 16 packet schedule
             for (int i = 0; i < 16; i++)
@@ -363,7 +363,7 @@ namespace LanraRex.SettingScreen
         /// duration is filled only when a following stage exists, so the last stage shows a rate
         /// but no duration.
         /// </summary>
-        TransmissionScheduleGUIData ConvertTransmissionScheduleToGuiFormat(PressureSchedule[] schdule)//#5
+        TransmissionScheduleGUIData ConvertTransmissionScheduleToGuiFormat(PressureSchedule[] schdule)
         {
             TransmissionScheduleGUIData guiData = new TransmissionScheduleGUIData();
             foreach (var schedEntry in schdule)
