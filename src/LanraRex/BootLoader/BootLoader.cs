@@ -52,7 +52,7 @@ namespace LanraRex.BootLoader
             int attemptCount = 0;
 
             programSpace_Length = BootLoaderSerialCommands.ReadProgramLength(s);
-            instructionsPerPage = (UInt32)BootLoaderSerialCommands.ReadPageLength(s);
+            instructionsPerPage = BootLoaderSerialCommands.ReadPageLength(s);
             // Doubled because flash addresses advance by 2 per instruction, which is why
             // WriteProgram treats any gap over 2 as a break. One page therefore spans twice its
             // instruction count in address units: a page length of 1024 gives an address step of
@@ -155,15 +155,15 @@ namespace LanraRex.BootLoader
                     // away it is not adjacent, so the second word is replaced by 0xFFFFFFFF and
                     // only this entry counts as written.
                     bool isSingleInstruction = index + 1 >= memory.Length || (memory[index + 1].address - memory[index].address) > 2;
-                    uint[] insructos = new uint[2] { memory[index].data, isSingleInstruction ? 0xFFFFFFFF : memory[index + 1].data };
+                    uint[] instructions = new uint[2] { memory[index].data, isSingleInstruction ? 0xFFFFFFFF : memory[index + 1].data };
 
                     if (isSingleInstruction)
                     {
-                        insructos[1] = (0xFFFFFFFF);
+                        instructions[1] = (0xFFFFFFFF);
                     }
-                    Console.WriteLine(address.ToString("X6")+" "+insructos[0].ToString("X6")+" "+insructos[1].ToString("X6"));
+                    Console.WriteLine(address.ToString("X6")+" "+instructions[0].ToString("X6")+" "+instructions[1].ToString("X6"));
 
-                   byte[] reply =  BootLoaderSerialCommands.TransmitBootLoaderCommand(s, BootLoaderCommands.writeTwoInstructions, address, insructos);
+                   byte[] reply =  BootLoaderSerialCommands.TransmitBootLoaderCommand(s, BootLoaderCommands.writeTwoInstructions, address, instructions);
                    if (reply != null && reply.Length == 1 && reply[0] == BootLoaderSerialCommands.ACK)
                     {
                         // After an acknowledged write, an adjacent pair moves 2 entries forward
@@ -204,7 +204,7 @@ namespace LanraRex.BootLoader
                 }
             }
             s.Close();
-            progressUpdate.Report((double)1);
+            progressUpdate.Report(1);
             timer.Stop();
             // Integer division cuts the time to whole seconds, so 1999 ms shows as 1.
             statusUpdate.Report("Bootloader Operation Complete. \r\nElapsed Time [s] = " + (timer.ElapsedMilliseconds / 1000));

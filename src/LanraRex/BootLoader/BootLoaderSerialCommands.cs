@@ -22,7 +22,7 @@ namespace LanraRex.BootLoader
         /// inside the payload is sent as the escape byte followed by that value XOR
         /// escapeCharacterXOR.
         /// </summary>
-        public static byte startOfFrame = (byte)247;
+        public static byte startOfFrame = 247;
         static byte endOfFrame = 13;
         static byte escapeCharacter = 246;
         static byte escapeCharacterXOR = 32;
@@ -39,7 +39,7 @@ namespace LanraRex.BootLoader
         /// only when the un-escaped reply is exactly one ACK byte, so a timeout (null reply), a
         /// longer reply or a NAK all give false.
         /// </summary>
-        public static bool ReadBootLoaderAddress(SerialPort s, UInt32 address, UInt32[] instructions)
+        public static bool WriteTwoInstructions(SerialPort s, UInt32 address, UInt32[] instructions)
         {
             bool _success = false;
             var responce = TransmitBootLoaderCommand(s, BootLoaderCommands.writeTwoInstructions, address, instructions);
@@ -340,7 +340,7 @@ namespace LanraRex.BootLoader
 
             //convert remaining bytes to byte array
             var character_array = responce.ToCharArray();
-            var parsed_data = (byte[])character_array.Select(c => (byte)c).ToArray();
+            var parsed_data = character_array.Select(c => (byte)c).ToArray();
             var removedEscapeCharacters = FindandRemoveEscapeCharacters(parsed_data);
 
             return removedEscapeCharacters;
@@ -396,7 +396,7 @@ namespace LanraRex.BootLoader
             var PPPMessage = new List<byte>();
             PPPMessage.Add(startOfFrame);
             PPPMessage.AddRange(byteMessage.ToArray());
-            PPPMessage.Add((byte)endOfFrame);
+            PPPMessage.Add(endOfFrame);
 
             return PPPMessage.ToArray();
         }

@@ -166,7 +166,6 @@ namespace LanraRex.BootLoader
             // Checks the port first and then the image. Each missing item shows its own message
             // and returns false.
             string portName = bootloaderView.getChosen_COM_Port();
-            bool _isBootloaderOperationReady_ = true;
             if (string.IsNullOrEmpty(portName))
             {
                 bootloaderView.ShowMessageBox("Please Select Comport");

@@ -22,7 +22,6 @@ namespace LanraRex.BootLoader
             //04 extended linear address 
 
             var startAddress_Upper16 = (UInt32)0x00;
-            var startAddress_UpperMost16 = (UInt32)0x00;
             var pic_address = (UInt32)0x00;
             var pic_memory = new List<PIC_FlashMemory>();
 
