@@ -26,8 +26,6 @@ namespace LanraRex.LogDownloader
         /// <param name="fileHeader"> Optional file header string</param>
         public void WriteEventLogFile(string fileName , LogEntry[] logEntries, string fileHeader = "")
         {
-            string m_fileHeader    = fileHeader;
-
             String eventLogFileToWrite = "";
 
             // DateTime.Now.ToString() follows the current culture and can contain ':' and '/',
@@ -75,8 +73,7 @@ namespace LanraRex.LogDownloader
                 // FileMode.Create replaces a file of the same name.
                 dallavioLogDirectory  = dallavioLogDirectory + filename;
 
-                StreamWriter eventWriter;
-                eventWriter  = new StreamWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
+                StreamWriter eventWriter = new StreamWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
   
                 eventWriter.Write(eventLogFileToWrite);
                 eventWriter.Close();
@@ -91,7 +88,6 @@ namespace LanraRex.LogDownloader
         /// <param name="fileHeader"> Optional file header string</param>
         public void WriteCSVEventLog(string fileName , LogEntry[] logEntries, string fileHeader = "", string tooltime = "")
         {
-            string m_fileHeader = fileHeader;
             String eventLogFileToWrite = "";
 
             string filename = fileName + " EventLog_CSV" + DateTime.Now.ToString();
@@ -101,13 +97,11 @@ namespace LanraRex.LogDownloader
             string dallavioLogDirectory = this.GenerateDirectory();
 
             dallavioLogDirectory = dallavioLogDirectory + filename;
-            StreamWriter eventWriter;
-            eventWriter = new StreamWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
+            StreamWriter eventWriter = new StreamWriter(File.Open(dallavioLogDirectory + ".csv", FileMode.Create));
 
-            CSVRow csvHeader = new CSVRow();
             // The header is built from every entry before any row is built, because each row
             // places its values by matching them against these column names.
-            csvHeader = this.GenerateCSVRowHeader(logEntries);
+            CSVRow csvHeader = this.GenerateCSVRowHeader(logEntries);
             
             CSVRow[] csvRows = this.GenerateCSVRows(csvHeader, logEntries);
             
@@ -119,20 +113,19 @@ namespace LanraRex.LogDownloader
                 eventLogFileToWrite += item + ",";
             }
             eventLogFileToWrite += "\n";
-            string _eventLogFileData_;
-            _eventLogFileData_ = "";
+            string eventLogFileData = "";
 
             foreach (CSVRow item in csvRows)
             {
                 foreach (string val in item.rawValue)
                 {
-                    _eventLogFileData_ += val + ",";
+                    eventLogFileData += val + ",";
                 }
 
-                _eventLogFileData_ += "\n";
+                eventLogFileData += "\n";
             }
 
-            eventLogFileToWrite += _eventLogFileData_;
+            eventLogFileToWrite += eventLogFileData;
 
             // The tool time line goes after the last row only when tooltime is not empty; the
             // default empty string leaves it out.
@@ -225,13 +218,12 @@ namespace LanraRex.LogDownloader
         public string GenerateDirectory()
         {
             string path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            string email_path = "";
-            email_path = Path.Combine(path, @"BelnoVex\EventLogs\");
-            if (!System.IO.Directory.Exists(email_path))
+            string eventLogDirectory = Path.Combine(path, @"BelnoVex\EventLogs\");
+            if (!System.IO.Directory.Exists(eventLogDirectory))
             {
-                System.IO.Directory.CreateDirectory(email_path);
+                System.IO.Directory.CreateDirectory(eventLogDirectory);
             }
-            return email_path;
+            return eventLogDirectory;
         }
 
         /// <summary>

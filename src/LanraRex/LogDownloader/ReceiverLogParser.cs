@@ -313,12 +313,12 @@ namespace LanraRex.LogDownloader
             lockSignal.value = (ushort)((rawLogEntry.logEntryPayload >> 16) & 0xffff);
             if( lockSignal.value.IsBitSet(15))
             {
-                lockSignal.value = (uint)(lockSignal.value >> 1);
-                lockSignal.scaledValue = (int)lockSignal.value;
+                lockSignal.value = lockSignal.value >> 1;
+                lockSignal.scaledValue = lockSignal.value;
             }
             else
             {
-                lockSignal.scaledValue = (int)lockSignal.value;
+                lockSignal.scaledValue = lockSignal.value;
             }
 
             lockSignal.units = "";

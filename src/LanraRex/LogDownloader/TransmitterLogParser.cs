@@ -112,7 +112,7 @@ namespace LanraRex.LogDownloader
             // bar and 49152 gives 200 bar. Subtracting the double 16384d makes the arithmetic
             // floating point, so a code below 16384 gives a negative pressure instead of wrapping
             // around.
-            pressureValue.scaledValue = ((double)(pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
+            pressureValue.scaledValue = ((pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
             pressureValue.units = "Bar";
 
             LogValue temperatureValue = new LogValue();
@@ -143,7 +143,7 @@ namespace LanraRex.LogDownloader
             LogValue pressureValue = new LogValue();
             pressureValue.valueName = "Pressure";
             pressureValue.value = (rawLogEntry.logEntryPayload >> 16) & 0xFFFF;
-            pressureValue.scaledValue = ((double)(pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
+            pressureValue.scaledValue = ((pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
             pressureValue.units = "Bar";
 
             LogValue temperatureValue = new LogValue();
@@ -179,7 +179,7 @@ namespace LanraRex.LogDownloader
             vBatIdlelogValue.value = (ushort)vBatIdleVal;
             vBatIdlelogValue.units = "Volts";
             vBatIdlelogValue.scaleFactor = vBatIdlelogValue.CalculateScaleValue(0, 40, 8);
-            vBatIdlelogValue.scaledValue = (double)vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
+            vBatIdlelogValue.scaledValue = vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
 
             logEntry.logValues = new LogValue[] { resetBitLogValue, vBatIdlelogValue };
             return logEntry;
@@ -230,14 +230,14 @@ namespace LanraRex.LogDownloader
             // Both battery bytes use the same factor from CalculateScaleValue(0, 40, 8), so equal
             // codes always give equal voltages.
             vBatTxlogValue.scaleFactor = vBatTxlogValue.CalculateScaleValue(0, 40, 8);
-            vBatTxlogValue.scaledValue = (double)vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
+            vBatTxlogValue.scaledValue = vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
             vBatTxlogValue.units = "Volts";
 
             LogValue vBatIdlelogValue = new LogValue();
             vBatIdlelogValue.valueName = "vBatIdle";
             vBatIdlelogValue.value = rawLogEntry.logEntryPayload & 0xFF;
             vBatIdlelogValue.scaleFactor = vBatIdlelogValue.CalculateScaleValue(0, 40, 8);
-            vBatIdlelogValue.scaledValue = (double)vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
+            vBatIdlelogValue.scaledValue = vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
             vBatIdlelogValue.units = "Volts";
 
 
@@ -261,7 +261,7 @@ namespace LanraRex.LogDownloader
             LogValue pressureValue = new LogValue();
             pressureValue.valueName = "Pressure";
             pressureValue.value = (rawLogEntry.logEntryPayload >> 16) & 0xFFFF;
-            pressureValue.scaledValue = ((double)(pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
+            pressureValue.scaledValue = ((pressureValue.value - 16384d) * (maxPressure - minPressure) / 32768) + minPressure;
             pressureValue.units = "Bar";
 
             LogValue temperatureValue = new LogValue();
@@ -291,14 +291,14 @@ namespace LanraRex.LogDownloader
             vBatTxlogValue.value = ((rawLogEntry.logEntryPayload >> 8) & 0xFF);
             vBatTxlogValue.bitSize = 8;
             vBatTxlogValue.scaleFactor = vBatTxlogValue.CalculateScaleValue(0, 40, 8);
-            vBatTxlogValue.scaledValue = (double)vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
+            vBatTxlogValue.scaledValue = vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
             vBatTxlogValue.units = "Volts";
 
             LogValue vBatIdlelogValue = new LogValue();
             vBatIdlelogValue.valueName = "vBatIdle";
             vBatIdlelogValue.value = (rawLogEntry.logEntryPayload & 0xFF);
             vBatIdlelogValue.scaleFactor = vBatIdlelogValue.CalculateScaleValue(0, 40, 8);
-            vBatIdlelogValue.scaledValue = (double)vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
+            vBatIdlelogValue.scaledValue = vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
             vBatIdlelogValue.units = "Volts";
 
             logEntry.logValues = new LogValue[] { vBatTxlogValue, vBatIdlelogValue };
@@ -323,14 +323,14 @@ namespace LanraRex.LogDownloader
             vBatTxlogValue.value = ((rawLogEntry.logEntryPayload >> 8) & 0xFF);
             vBatTxlogValue.bitSize = 8;
             vBatTxlogValue.scaleFactor = vBatTxlogValue.CalculateScaleValue(0, 40, 8);
-            vBatTxlogValue.scaledValue = (double)vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
+            vBatTxlogValue.scaledValue = vBatTxlogValue.scaleFactor * vBatTxlogValue.value;
             vBatTxlogValue.units = "Volts";
 
             LogValue vBatIdlelogValue = new LogValue();
             vBatIdlelogValue.valueName = "vBatIdle";
             vBatIdlelogValue.value = (rawLogEntry.logEntryPayload & 0xFF);
             vBatIdlelogValue.scaleFactor = vBatIdlelogValue.CalculateScaleValue(0, 40, 8);
-            vBatIdlelogValue.scaledValue = (double)vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
+            vBatIdlelogValue.scaledValue = vBatIdlelogValue.scaleFactor * vBatIdlelogValue.value;
             vBatIdlelogValue.units = "Volts";
 
             logEntry.logValues = new LogValue[] { vBatTxlogValue, vBatIdlelogValue };
