@@ -490,7 +490,7 @@ namespace LanraRex
             }
 
             int tempVal = (Int32)readVal;
-            return (double)tempVal;
+            return tempVal;
         }
 
 
@@ -503,7 +503,7 @@ namespace LanraRex
         /// <param name="mnemonic"></param>
         /// <param name="values"></param>
         /// <returns></returns>
-        private double[] SearchParseArrayValues(string mnemonic, string[] values, int length = 60)
+        private double[] SearchParseArrayValues(string mnemonic, string[] values, int length = defaultBufferSize)
         {
             // Reads length lines after the first match, each unsigned 32-bit reinterpreted as
             // signed, so 4294967196 becomes -100; with no match it returns length copies of -1.
@@ -532,7 +532,7 @@ namespace LanraRex
                     {
                         UInt32 tempRead = UInt32.Parse(values[index + i]);
                         Int32 temp = (Int32)tempRead;
-                        readVals.Add((double)temp);
+                        readVals.Add(temp);
                     }
                 }
                 catch (Exception e)

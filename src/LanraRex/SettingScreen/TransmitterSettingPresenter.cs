@@ -212,18 +212,15 @@ namespace LanraRex.SettingScreen
                 // If the ID text is not an integer, int.Parse throws here, before the button is
                 // disabled, so the catch shows the message and leaves the button enabled.
                 txSettings.TransmitterID = int.Parse(iview.GetTransmitterID());
-                txSettings.isMinimumPressureTurnOnModeEnabled = (bool)iview.GetisMinimumPressureThresholdEnabled();
-                txSettings.MinimumTurnOnPressure = (double)iview.GetMinimumPressureTurnOnThreshold();
+                txSettings.isMinimumPressureTurnOnModeEnabled = iview.GetisMinimumPressureThresholdEnabled();
+                txSettings.MinimumTurnOnPressure = iview.GetMinimumPressureTurnOnThreshold();
                 iview.SetUploadConfigurationButtonEnabled(false);
                 // The list is emptied and then refilled with the 16 entries built from the screen.
                 // If the conversion throws in between, the list stays empty until the next upload,
                 // and the catch enables the button again so the user can correct and retry.
                 txSettings.AcquisitionSchedule.Clear();
 
-                TransmissionScheduleGUIData guiData = new TransmissionScheduleGUIData();
-                // The object created on the line above is replaced at once by the one the view
-                // returns.
-                guiData = iview.GetTransmissionScheduleGUIData();
+                TransmissionScheduleGUIData guiData = iview.GetTransmissionScheduleGUIData();
                 txSettings.AcquisitionSchedule.AddRange(ConvertGUIFormatTransmissionScheduleToPressureSchedule(guiData));
 
                 txSettings.deltaPressure_NegativeThreshold_BAR = iview.GetDeltaPressureNegativeThreshold();
@@ -271,8 +268,7 @@ namespace LanraRex.SettingScreen
         /// </summary>
         private void Iview_BatteryLifeEstimationUpdate(object sender, EventArgs e)
         {
-            TransmissionScheduleGUIData guiData = new TransmissionScheduleGUIData();
-            guiData = iview.GetTransmissionScheduleGUIData();
+            TransmissionScheduleGUIData guiData = iview.GetTransmissionScheduleGUIData();
             try
             {
                 PressureSchedule[] sch = ConvertGUIFormatTransmissionScheduleToPressureSchedule(guiData);
@@ -288,7 +284,7 @@ namespace LanraRex.SettingScreen
         /// </summary>
         private void Iview_isMinimumPressureThresholdEnabledEvent(object sender, EventArgs e)
         {
-            bool isMinimumPressureThresholdEnabled = (bool)iview.GetisMinimumPressureThresholdEnabled();
+            bool isMinimumPressureThresholdEnabled = iview.GetisMinimumPressureThresholdEnabled();
             if (isMinimumPressureThresholdEnabled)
             {
                 iview.SetMinimumPressureThresholdTextBoxEnabled(true);

@@ -495,7 +495,6 @@ namespace LanraRex.SettingScreen
         {
 
             string command = "ispressureturnon";
-            bool value = isMinimumPressureTurnOnModeEnabled;
             int fval = 0;
             // The flag goes out as 1 or 0, the same encoding GetisMinimumPressureTurnOnEnabled
             // reads back.
@@ -628,8 +627,7 @@ namespace LanraRex.SettingScreen
         {
             string command = "getpressure";
 
-            string value = "";
-            value = SerialCommandLineInterface.GetData(command, serial);
+            string value = SerialCommandLineInterface.GetData(command, serial);
 
 
 
@@ -651,8 +649,7 @@ namespace LanraRex.SettingScreen
             string command = "getpressure";
 
 
-            string value = "";
-            value = SerialCommandLineInterface.GetData(command, serial);
+            string value = SerialCommandLineInterface.GetData(command, serial);
 
             string[] results = value.Split(new char[] { '\n' });
             value = ParseValueFromArray(results, "Temp");
