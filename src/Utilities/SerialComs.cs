@@ -111,27 +111,20 @@ namespace Utilities
 
         public void StartSerialPort()
         {
-            try
+            // Opens the port here if SetComport has not, so a missing or busy port throws to
+            // the caller rather than on the reader thread.
+            if (!serialPort.IsOpen)
             {
-                // Opens the port here if SetComport has not, so a missing or busy port throws to
-                // the caller rather than on the reader thread.
-                if (!serialPort.IsOpen)
-                {
-                    serialPort.Open();
-                }
-                // Clears any earlier stop request and builds a new Thread, because a finished
-                // Thread object cannot be started again.
-                isStopThreadRequest = false;
-                serialPortThread = new Thread(GetSerialPortData);
-                // A foreground thread keeps the process alive, so StopSerialPort must be called
-                // before the application can exit.
-                serialPortThread.IsBackground = false;
-                serialPortThread.Start();
+                serialPort.Open();
             }
-            catch 
-            {
-                throw;
-            }
+            // Clears any earlier stop request and builds a new Thread, because a finished
+            // Thread object cannot be started again.
+            isStopThreadRequest = false;
+            serialPortThread = new Thread(GetSerialPortData);
+            // A foreground thread keeps the process alive, so StopSerialPort must be called
+            // before the application can exit.
+            serialPortThread.IsBackground = false;
+            serialPortThread.Start();
         }
 
         public void StopSerialPort()
@@ -234,7 +227,6 @@ namespace Utilities
             List<byte> databytes = new List<byte>();
 
             string packetString = "";
-            SerialDataReceivedEventArgs serialPortDataArgs = new SerialDataReceivedEventArgs();
 
 
 
@@ -339,7 +331,7 @@ namespace Utilities
 
                     // Each frame gets its own args object, because handlers run on other tasks and
                     // may read it after the next frame has arrived.
-                    serialPortDataArgs = new SerialDataReceivedEventArgs();
+                    var serialPortDataArgs = new SerialDataReceivedEventArgs();
                     serialPortDataArgs.serialPortData = packetString;
                     OnSerialDataRecieved(serialPortDataArgs);
 
