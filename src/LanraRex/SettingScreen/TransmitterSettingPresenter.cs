@@ -284,15 +284,7 @@ namespace LanraRex.SettingScreen
         /// </summary>
         private void Iview_isMinimumPressureThresholdEnabledEvent(object sender, EventArgs e)
         {
-            bool isMinimumPressureThresholdEnabled = iview.GetisMinimumPressureThresholdEnabled();
-            if (isMinimumPressureThresholdEnabled)
-            {
-                iview.SetMinimumPressureThresholdTextBoxEnabled(true);
-            }
-            else
-            {
-                iview.SetMinimumPressureThresholdTextBoxEnabled(false);
-            }
+            iview.SetMinimumPressureThresholdTextBoxEnabled(iview.GetisMinimumPressureThresholdEnabled());
         }
 
         private void Iview_isDeltaPressureModeEnabled(object sender, EventArgs e)
